@@ -645,10 +645,10 @@ namespace PritaRo.TitleProperties
             {
                 int[] xywh = new int[4];
                 Rectangle ret = (Rectangle)value;
-                xywh[0] = ret.Left;
-                xywh[1] = ret.Top;
-                xywh[2] = ret.Right;
-                xywh[3] = ret.Bottom;
+                xywh[0] = ret.X;
+                xywh[1] = ret.Y;
+                xywh[2] = ret.Width;
+                xywh[3] = ret.Height;
                 Region.Design.set_Prop(Index, xywh);
                 // Clip rectangles depend on geometry, so they are rebuilt after every rectangle,
                 // point or size change.
