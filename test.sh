@@ -24,7 +24,7 @@ fi
 
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 log=$(mktemp)
-mono "$runner" tests/bin/Debug/net48/Tests.dll -parallel none -noshadow 2>&1 | tee "$log"
+timeout 1200 mono "$runner" tests/bin/Debug/net48/Tests.dll -parallel none -noshadow 2>&1 | tee "$log"
 rc=${PIPESTATUS[0]}
 [ -n "$xvfb_pid" ] && kill "$xvfb_pid"
 

@@ -129,7 +129,7 @@ namespace PritaRo
 				this._design		= null;
 				this._iCommonAlpha	= null;
 				//
-				if (this._titleComObject != null)
+				if (this._titleComObject != null && Marshal.IsComObject(_titleComObject))
 					Marshal.ReleaseComObject(_titleComObject);
 				this._titleComObject = null;
 			}
@@ -151,7 +151,8 @@ namespace PritaRo
 			_titleComObject = Activator.CreateInstance(Type.GetTypeFromCLSID(_titleClsid, true));
 			if (!(_titleComObject is ISLTMTitleDesign))
 			{
-				Marshal.ReleaseComObject(_titleComObject);
+				if (Marshal.IsComObject(_titleComObject))
+					Marshal.ReleaseComObject(_titleComObject);
 				// Objects without the design interface are hosted in the external wrapper, which
 				// takes the real CLSID in its Init.
 				_titleComObject = Activator.CreateInstance(Type.GetTypeFromCLSID(TitleProjectBase.CLSID_ExternalWrapper));

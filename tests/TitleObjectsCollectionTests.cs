@@ -1,22 +1,23 @@
 using System;
+using PritaRo.Example;
 using Xunit;
 
 namespace PritaRo.Tests
 {
 	public class TitleObjectsCollectionTests
 	{
-		static TitleObjectBase[] Objects(TestProject project, int n)
+		static TitleObjectBase[] Objects(TitleProject project, int n)
 		{
 			TitleObjectBase[] objs = new TitleObjectBase[n];
 			for (int i = 0; i < n; i++)
-				objs[i] = new TestObject(project);
+				objs[i] = new TitleObject(project);
 			return objs;
 		}
 
 		[Fact]
 		public void AddInsertRemoveIndexAndGrow()
 		{
-			TitleObjectBase[] o = Objects(new TestProject(), 6);
+			TitleObjectBase[] o = Objects(new TitleProject(), 6);
 			TitleObjectsCollection list = new TitleObjectsCollection();
 			Assert.Equal(0, list.Add(o[0]));
 			Assert.Equal(1, list.Add(o[1]));
@@ -33,7 +34,7 @@ namespace PritaRo.Tests
 			Assert.Throws<ArgumentException>(() => list.Remove(o[5]));
 			Assert.Throws<ArgumentOutOfRangeException>(() => list[4]);
 			Assert.Throws<ArgumentOutOfRangeException>(() => list.Insert(5, o[5]));
-			list.AddRange(Objects(new TestProject(), 20));
+			list.AddRange(Objects(new TitleProject(), 20));
 			Assert.Equal(24, list.Count);
 			Assert.Equal(24, list.Capacity);
 		}
@@ -50,7 +51,7 @@ namespace PritaRo.Tests
 		[Fact]
 		public void EnumeratorFailsAfterChange()
 		{
-			TitleObjectBase[] o = Objects(new TestProject(), 3);
+			TitleObjectBase[] o = Objects(new TitleProject(), 3);
 			TitleObjectsCollection list = new TitleObjectsCollection(o);
 			TitleObjectsCollection.ITitleObjectsCollectionEnumerator e = list.GetEnumerator();
 			Assert.True(e.MoveNext());
@@ -62,7 +63,7 @@ namespace PritaRo.Tests
 		[Fact]
 		public void WrappersForwardAndReadOnlyRefuses()
 		{
-			TitleObjectBase[] o = Objects(new TestProject(), 3);
+			TitleObjectBase[] o = Objects(new TitleProject(), 3);
 			TitleObjectsCollection list = new TitleObjectsCollection();
 			TitleObjectsCollection sync = TitleObjectsCollection.Synchronized(list);
 			TitleObjectsCollection ro = TitleObjectsCollection.ReadOnly(list);

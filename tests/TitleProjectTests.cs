@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using SLTOOLKITLib;
+using PritaRo.Example;
 using Xunit;
 
 namespace PritaRo.Tests
@@ -15,7 +16,7 @@ namespace PritaRo.Tests
 		[InlineData(EStandard.NTSCHALF352x480, 352, 480, 29.97)]
 		public void StandardGivesSizeAndRate(EStandard standard, int dx, int dy, double rate)
 		{
-			TestProject project = new TestProject();
+			TitleProject project = new TitleProject();
 			project.Standard = standard;
 			Assert.Equal(new Size(dx, dy), project.ScreenSize);
 			Assert.Equal(rate, project.FrameRate);
@@ -24,13 +25,13 @@ namespace PritaRo.Tests
 		[Fact]
 		public void ZOrderBasesSkipClashesAndRestartOnClear()
 		{
-			TestProject project = new TestProject();
+			TitleProject project = new TitleProject();
 			Assert.Equal(0, project.GetZOrderBaseAuto());
-			TestObject a = new TestObject(project);
+			TitleObject a = new TitleObject(project);
 			project.Add(a);
 			a.ZOrderBase = 130;
 			Assert.Equal(200, project.GetZOrderBaseAuto());
-			TestObject b = new TestObject(project);
+			TitleObject b = new TitleObject(project);
 			project.Add(b);
 			b.ZOrderBase = 320;
 			Assert.Equal(400, project.GetZOrderBaseAuto());
@@ -41,7 +42,7 @@ namespace PritaRo.Tests
 			Assert.Equal(180, b.ZOrderBase);
 
 			project.Clear();
-			Assert.Equal(0, project.Count);
+			Assert.Empty(project);
 			Assert.Equal(0, project.GetZOrderBaseAuto());
 			Assert.Equal(100, project.GetZOrderBaseAuto());
 		}
@@ -49,12 +50,12 @@ namespace PritaRo.Tests
 		[Fact]
 		public void NewObjectsGetUniqueNames()
 		{
-			TestProject project = new TestProject();
-			TestObject a = new TestObject(project);
+			TitleProject project = new TitleProject();
+			TitleObject a = new TitleObject(project);
 			project.Add(a);
-			TestObject b = new TestObject(project);
+			TitleObject b = new TitleObject(project);
 			project.Add(b);
-			TestObject c = new TestObject(project);
+			TitleObject c = new TitleObject(project);
 			project.Add(c);
 			Assert.Equal(new[] { "TitleObject", "TitleObject_0", "TitleObject_1" }, new[] { a.Name, b.Name, c.Name });
 			Assert.True(project.IsUniqueObjectName("TitleObject", a));
@@ -67,7 +68,7 @@ namespace PritaRo.Tests
 		[Fact]
 		public void InitChecksTargetSize()
 		{
-			TestProject project = new TestProject();
+			TitleProject project = new TitleProject();
 			project.Standard = EStandard.PAL720x576;
 			ExternalException ex = Assert.Throws<ExternalException>(
 				() => project.Init(new StandInTitleTarget(720, 480), null));
@@ -79,8 +80,8 @@ namespace PritaRo.Tests
 		[Fact]
 		public void ExtensionsAndFilterComeFromResources()
 		{
-			TestProject project = new TestProject();
-			TestObject obj = new TestObject(project);
+			TitleProject project = new TitleProject();
+			TitleObject obj = new TitleObject(project);
 			Assert.Equal("tprj", TitleProjectBase.GetProjectExtension());
 			Assert.Equal("TitleObject.task", obj.GetTaskExtension());
 			Assert.Equal("Task files of this object (*.TitleObject.task)|*.TitleObject.task|Task files (*.task)|*.task",
