@@ -94,11 +94,11 @@ namespace PritaRo.TitleProperties
         {
             get
             {
-                // Design mode and run mode test different flags. In design mode the hide-in-design
-                // flag is read, and otherwise the property is hidden when the invisible flag is
-                // set.
+                // Design mode and run mode test different flags. In design mode the property is
+                // hidden when the hide-in-design flag is set, and otherwise when the invisible flag
+                // is set.
                 if (Region._designMode)
-                    return (_flags & MELVETROPropertyFlags.MELVETRO_PROP_HIDE_IN_DESIGN) != 0;
+                    return (_flags & MELVETROPropertyFlags.MELVETRO_PROP_HIDE_IN_DESIGN) == 0;
                 else
                     return (_flags & MELVETROPropertyFlags.MELVETRO_PROP_INV_VISIBLE) == 0;
             }

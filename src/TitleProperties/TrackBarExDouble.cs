@@ -166,9 +166,9 @@ namespace PritaRo.TitleProperties
 		{
 			get
 			{
-				// This is Precision*10, not 10^Precision: precision 1 and 2 give 10 and 20, so
-				// precision above 1 doesn't line up with the decimal rounding.
-				return Precision == 0 ? 1 : Precision*10;
+				// 10 to the power Precision: precision 0, 1 and 2 give 1, 10 and 100, one track
+				// step for each last shown decimal.
+				return Math.Pow(10, Precision);
 			}
 		}
 

@@ -1,5 +1,6 @@
 // Stand-in for the outside UI library's property bag (ExtendedInterface): a set of property
-// specs whose values are read and written through the bag's OnGetValue and OnSetValue.
+// specs that a PropertyGrid shows through ICustomTypeDescriptor, whose values are read and
+// written through the bag's OnGetValue and OnSetValue.
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -133,7 +134,10 @@ namespace ExtendedInterface.Windows.Forms
 		}
 	}
 
-	public class PropertyBag
+	/// <summary>
+	/// Shows one property for each browsable spec to a PropertyGrid or to TypeDescriptor.
+	/// </summary>
+	public class PropertyBag : ICustomTypeDescriptor
 	{
 		readonly PropertySpecCollection properties = new PropertySpecCollection();
 
@@ -146,5 +150,131 @@ namespace ExtendedInterface.Windows.Forms
 		protected virtual void OnSetValue(PropertySpecEventArgs e)
 		{
 		}
+
+		class PropertySpecDescriptor : PropertyDescriptor
+		{
+			readonly PropertyBag bag;
+			readonly PropertySpec spec;
+
+			public PropertySpecDescriptor(PropertyBag bag, PropertySpec spec, Attribute[] attributes)
+				: base(spec.Name, attributes)
+			{
+				this.bag = bag;
+				this.spec = spec;
+			}
+
+			public override string DisplayName { get { return spec.DisplayName; } }
+			public override Type ComponentType { get { return bag.GetType(); } }
+			public override bool IsReadOnly { get { return spec.IsReadOnly; } }
+			public override Type PropertyType { get { return spec.Type; } }
+			public override TypeConverter Converter { get { return spec.Converter; } }
+
+			public override object GetEditor(Type editorBaseType)
+			{
+				return spec.GetEditor(editorBaseType);
+			}
+
+			public override bool CanResetValue(object component)
+			{
+				return false;
+			}
+
+			public override void ResetValue(object component)
+			{
+			}
+
+			public override bool ShouldSerializeValue(object component)
+			{
+				return false;
+			}
+
+			public override object GetValue(object component)
+			{
+				PropertySpecEventArgs e = new PropertySpecEventArgs(spec, null);
+				bag.OnGetValue(e);
+				return e.Value;
+			}
+
+			public override void SetValue(object component, object value)
+			{
+				bag.OnSetValue(new PropertySpecEventArgs(spec, value));
+			}
+		}
+
+		#region ICustomTypeDescriptor
+
+		public PropertyDescriptorCollection GetProperties(Attribute[] attributes)
+		{
+			ArrayList descriptors = new ArrayList();
+			foreach (PropertySpec spec in properties)
+			{
+				if (!spec.IsBrowsable)
+					continue;
+				ArrayList attrs = new ArrayList();
+				attrs.Add(new CategoryAttribute(spec.Category));
+				attrs.Add(new DescriptionAttribute(spec.Description));
+				if (spec.Attributes != null)
+					attrs.AddRange(spec.Attributes);
+				descriptors.Add(new PropertySpecDescriptor(this, spec, (Attribute[])attrs.ToArray(typeof(Attribute))));
+			}
+			return new PropertyDescriptorCollection((PropertyDescriptor[])descriptors.ToArray(typeof(PropertyDescriptor)));
+		}
+
+		public PropertyDescriptorCollection GetProperties()
+		{
+			return GetProperties(new Attribute[0]);
+		}
+
+		public AttributeCollection GetAttributes()
+		{
+			return TypeDescriptor.GetAttributes(this, true);
+		}
+
+		public string GetClassName()
+		{
+			return TypeDescriptor.GetClassName(this, true);
+		}
+
+		public string GetComponentName()
+		{
+			return TypeDescriptor.GetComponentName(this, true);
+		}
+
+		public TypeConverter GetConverter()
+		{
+			return TypeDescriptor.GetConverter(this, true);
+		}
+
+		public EventDescriptor GetDefaultEvent()
+		{
+			return TypeDescriptor.GetDefaultEvent(this, true);
+		}
+
+		public PropertyDescriptor GetDefaultProperty()
+		{
+			return null;
+		}
+
+		public object GetEditor(Type editorBaseType)
+		{
+			return TypeDescriptor.GetEditor(this, editorBaseType, true);
+		}
+
+		public EventDescriptorCollection GetEvents()
+		{
+			return TypeDescriptor.GetEvents(this, true);
+		}
+
+		public EventDescriptorCollection GetEvents(Attribute[] attributes)
+		{
+			return TypeDescriptor.GetEvents(this, attributes, true);
+		}
+
+		public object GetPropertyOwner(PropertyDescriptor pd)
+		{
+			return this;
+		}
+
+		#endregion
 	}
 }
