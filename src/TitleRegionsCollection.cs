@@ -42,7 +42,7 @@ namespace PritaRo
 		}
 
 		//
-		// gets or sets the TitleRegionBase at the given index
+		// gets the TitleRegionBase at the given index
 		//
 		public virtual TitleRegionBase this[int index]
 		{
@@ -50,12 +50,6 @@ namespace PritaRo
 			{
 				ValidateIndex( index); // throws
 				return m_array[index]; 
-			}
-			set
-			{
-				ValidateIndex( index); // throws
-				++m_version; 
-				m_array[index] = value; 
 			}
 		}
 
