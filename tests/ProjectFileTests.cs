@@ -17,11 +17,9 @@ namespace PritaRo.Tests
 			get { return File.ReadAllText(Path.Combine(Helpers.Dir, "sample.tprj")); }
 		}
 
-		static TitleProject Load(string text)
+		static void Load(TitleProject project, string text)
 		{
-			TitleProject project = new TitleProject();
 			project.LoadFromStream(new MemoryStream(Encoding.UTF8.GetBytes(text)));
-			return project;
 		}
 
 		static List<string> Values(TitleObjectBase obj)
@@ -85,24 +83,31 @@ namespace PritaRo.Tests
 		[InlineData("ZOrderBase=\"200\"", "ZOrderBase=\"2x\"")]
 		public void BadProjectFilesRaiseXmlException(string from, string to)
 		{
-			Helpers.LoadSample().Dispose();
-			Assert.Throws<XmlException>(() => Load(Sample.Replace(from, to)));
-			Assert.Throws<XmlException>(() => Load("<TitleProject count=\"0\" size=\"720, 576\" name=\"Empty\"/>"));
+			using (TitleProject project = new TitleProject())
+				Assert.Throws<XmlException>(() => Load(project, Sample.Replace(from, to)));
+		}
+
+		[Fact]
+		public void ProjectFileWithoutObjectsIsBad()
+		{
+			Assert.Equal("The file holds no title objects.", Assert.Throws<XmlException>(
+				() => Load(new TitleProject(), "<TitleProject count=\"0\" size=\"720, 576\" name=\"Empty\"/>")).Message);
 		}
 
 		[Fact]
 		public void UnknownPropertyWarnsAndStopsWhenAnsweredNo()
 		{
 			string text = Sample.Replace("<Note value=\"Opening caption\" />", "<Bogus value=\"1\" />");
-			List<string> seen = Helpers.Answer(
-				() => Assert.Throws<ProcessedException>(() => Load(text)), Helpers.Press(DialogResult.No));
-			Assert.StartsWith("Properties of Caption|A property could not be loaded." + Environment.NewLine
-				+ "Caption: 'Bogus' is not a property of Caption.", Assert.Single(seen));
-			Assert.EndsWith(Environment.NewLine + "Go on loading?", seen[0]);
-			TitleProject project = null;
-			Helpers.Answer(() => project = Load(text), Helpers.Press(DialogResult.Yes));
-			Assert.Equal(2, project.Count);
-			project.Dispose();
+			using (TitleProject project = new TitleProject())
+			{
+				List<string> seen = Helpers.Answer(
+					() => Assert.Throws<ProcessedException>(() => Load(project, text)), Helpers.Press(DialogResult.No));
+				Assert.StartsWith("Properties of Caption|A property could not be loaded." + Environment.NewLine
+					+ "Caption: 'Bogus' is not a property of Caption.", Assert.Single(seen));
+				Assert.EndsWith(Environment.NewLine + "Go on loading?", seen[0]);
+				Helpers.Answer(() => Load(project, text), Helpers.Press(DialogResult.Yes));
+				Assert.Equal(2, project.Count);
+			}
 		}
 
 		[Fact]
