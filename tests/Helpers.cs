@@ -74,6 +74,7 @@ namespace PritaRo.Tests
 					answered.Add(form);
 					FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
 					seen.Add(form.Text + "|" + (text != null ? text.GetValue(form) : ""));
+					WaitForFileView(form);
 					if (seen.Count <= answers.Length)
 						answers[seen.Count - 1](form);
 					else
@@ -91,6 +92,26 @@ namespace PritaRo.Tests
 				timer.Dispose();
 			}
 			return seen;
+		}
+
+		/// <summary>
+		/// Mono's file dialog lists its folder on a worker thread, which ends the whole run when
+		/// the dialog has closed before it is done; so a dialog is answered only after it.
+		/// </summary>
+		static void WaitForFileView(Control control)
+		{
+			foreach (Control child in control.Controls)
+			{
+				FieldInfo vfs = child.GetType().GetField("vfs", BindingFlags.Instance | BindingFlags.NonPublic);
+				object fileSystem = vfs != null ? vfs.GetValue(child) : null;
+				if (fileSystem != null)
+				{
+					System.Threading.Thread worker = (System.Threading.Thread)fileSystem.GetType().GetField("worker", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fileSystem);
+					if (worker != null)
+						worker.Join();
+				}
+				WaitForFileView(child);
+			}
 		}
 	}
 }
