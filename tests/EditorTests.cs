@@ -190,13 +190,13 @@ namespace PritaRo.Tests
 		{
 			using (TrackBarExDouble bar = new TrackBarExDouble())
 			{
-				bar.BeginInit();
-				bar.EndInit();
 				bar.Value = 5;
+				Assert.Equal(50, Track(bar).Value);
 				bar.BeginInit();
 				bar.Minimum = -1;
 				bar.Maximum = 2;
 				bar.Precision = 2;
+				bar.Value = 3;
 				bar.EndInit();
 				Assert.Equal(2, bar.Value);
 				Assert.Equal(-100, Track(bar).Minimum);

@@ -22,6 +22,7 @@ namespace PritaRo.TitleProperties
 		public TrackBarExDouble()
 		{
 			InitializeComponent();
+			RefreshRange();
 		}
 
 		protected override void Dispose( bool disposing )
@@ -109,9 +110,10 @@ namespace PritaRo.TitleProperties
 						throw new ArgumentOutOfRangeException();
 				}
 				// Rounds to Precision decimals, then scales to the integer track position by
-				// FractionalPart.
+				// FractionalPart; during BeginInit/EndInit the track waits for EndInit.
 				_value = Math.Round(value, (int)this.Precision);
-				this.trackBar1.Value = (int)(_value*FractionalPart);
+				if (!_initState)
+					this.trackBar1.Value = (int)(_value*FractionalPart);
 				valStrEdit.Text = _value.ToString();
 				Refresh();
 			}
