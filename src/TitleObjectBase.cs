@@ -995,6 +995,7 @@ namespace PritaRo
 			catch (Exception exc)
 			{
 				Error.Show(exc);
+				throw new ProcessedException(exc);
 			}
 			finally
 			{

@@ -134,6 +134,10 @@ namespace PritaRo.Tests
 				Assert.Equal(2, seen.Count);
 				Assert.Contains("It is for 'Other', not for 'Credits'.", seen[0]);
 				Assert.Contains("The number of regions differs.", seen[1]);
+
+				seen = Helpers.Answer(() => Assert.Throws<ProcessedException>(() => project[1].SaveToStream(new MemoryStream(new byte[0], false))),
+					Helpers.Press(DialogResult.OK));
+				Assert.Single(seen);
 			}
 			using (TitleProject project = new TitleProject())
 			{
