@@ -77,7 +77,6 @@ namespace PritaRo.TitleProperties
                     listBox.BorderStyle = BorderStyle.None;
                     listBox.Sorted = false;
 
-                    // The Graphics object is not disposed here.
                     Graphics gr = listBox.CreateGraphics();
                     int maxWidth = 0;
                     int allHeight = 0;
@@ -90,6 +89,7 @@ namespace PritaRo.TitleProperties
                         }
                         allHeight += (int)Math.Ceiling(sz.Height);
                     }
+                    gr.Dispose();
                     listBox.Size = new Size(maxWidth, allHeight);
 
                     listBox.Items.AddRange(propSpec.Strings);
@@ -170,6 +170,7 @@ namespace PritaRo.TitleProperties
                 SizeF sz = gr.MeasureString(enumString, listBox.Font);
                 allHeight += (int)Math.Ceiling(sz.Height);
             }
+            gr.Dispose();
             listBox.Size = new Size(maxWidth, allHeight);
         }
     }

@@ -110,7 +110,7 @@ namespace PritaRo.TitleProperties
                         // Too late to tell the user
                         throw;
                     }
-                    else if (DialogResult.OK != WarningBox.Show(exc, Region.Design.name))
+                    else if (DialogResult.No == WarningBox.Show(exc, Region.Design.name))
                     {
                         // If the user does not confirm the warning, the property is cleared to an
                         // empty path.
@@ -247,6 +247,7 @@ namespace PritaRo.TitleProperties
                                         {
                                             str = dlg.FileName;
                                         }
+                                        dlg.Dispose();
                                     }
                                     break;
                                 case DialogResult.Ignore:
