@@ -145,7 +145,7 @@ namespace PritaRo.TitleProperties
         /// The value attribute is required. When it is missing, an XmlException carrying the
         /// reader's line and position is thrown, so the bad element can be found in the file.
         /// </summary>
-        protected string GetStrFromValeuAttr(XmlTextReader xmlRd)
+        protected string GetStrFromValueAttr(XmlTextReader xmlRd)
         {
             string str = xmlRd[valueXMLAttrStr];
             if (str == null)
@@ -463,7 +463,7 @@ namespace PritaRo.TitleProperties
         public override void Deserialize(XmlTextReader xmlRd)
         {
             if (ReadOnly) return;
-            newValue = XmlConvert.ToInt32(GetStrFromValeuAttr(xmlRd));
+            newValue = XmlConvert.ToInt32(GetStrFromValueAttr(xmlRd));
         }
     }
 
@@ -523,7 +523,7 @@ namespace PritaRo.TitleProperties
         public override void Deserialize(XmlTextReader xmlRd)
         {
             if (ReadOnly) return;
-            newValue = XmlConvert.ToInt64(GetStrFromValeuAttr(xmlRd));
+            newValue = XmlConvert.ToInt64(GetStrFromValueAttr(xmlRd));
         }
     }
 
@@ -617,7 +617,7 @@ namespace PritaRo.TitleProperties
         public override void Deserialize(XmlTextReader xmlRd)
         {
             if (ReadOnly) return;
-            newValue = XmlConvert.ToDouble(GetStrFromValeuAttr(xmlRd));
+            newValue = XmlConvert.ToDouble(GetStrFromValueAttr(xmlRd));
         }
     }
 
@@ -671,7 +671,7 @@ namespace PritaRo.TitleProperties
         {
             if (ReadOnly) return;
             RectangleConverter con = new RectangleConverter();
-            newValue = con.ConvertFromInvariantString(GetStrFromValeuAttr(xmlRd));
+            newValue = con.ConvertFromInvariantString(GetStrFromValueAttr(xmlRd));
         }
     }
 
@@ -739,7 +739,7 @@ namespace PritaRo.TitleProperties
                     , XmlConvert.ToInt32(xmlRd["Y"]));
                 return;
             }
-            newValue = con.ConvertFromInvariantString(GetStrFromValeuAttr(xmlRd));
+            newValue = con.ConvertFromInvariantString(GetStrFromValueAttr(xmlRd));
         }
     }
 
@@ -808,7 +808,7 @@ namespace PritaRo.TitleProperties
                 return;
             }
             SizeConverter con=new SizeConverter();
-            newValue=con.ConvertFromInvariantString(GetStrFromValeuAttr(xmlRd));
+            newValue=con.ConvertFromInvariantString(GetStrFromValueAttr(xmlRd));
         }
     }
 

@@ -63,7 +63,7 @@ namespace PritaRo.TitleProperties
                 return;
 
             ColorConverter converter = new ColorConverter();
-            this.newValue = converter.ConvertFromInvariantString(GetStrFromValeuAttr(xmlRd));
+            this.newValue = converter.ConvertFromInvariantString(GetStrFromValueAttr(xmlRd));
         }
     }
 }

@@ -252,7 +252,7 @@ namespace PritaRo.TitleProperties
                 return;
 
             // The attribute must hold an integer, or XmlConvert throws a FormatException.
-            Int32 val = XmlConvert.ToInt32(GetStrFromValeuAttr(xmlRd));
+            Int32 val = XmlConvert.ToInt32(GetStrFromValueAttr(xmlRd));
 
             // With DoNotCheckRange, the value goes straight to the design without TitleEnum's
             // range check, and an ArgumentException from the design is reported as out of range.
