@@ -473,7 +473,7 @@ namespace PritaRo
 
 			int maxFrameCount = 0;
 			int readDepth = reader.Depth;
-			hr = 0;
+			hr = WarningBox.S_OK;
 			errorMsg = String.Empty;
 			int resultFlags = 0;
 			bool durationInSync = false;
@@ -486,7 +486,7 @@ namespace PritaRo
 				{
 					int checkResultCompact = 0;
 					int frameCount = 0;
-					uint hrcr = 0;
+					uint hrcr = WarningBox.S_OK;
 					string str;
 
 					try
@@ -550,11 +550,11 @@ namespace PritaRo
 						// The second test can only hold when the first already does, so the branch
 						// runs for any nonzero code. Code 0x80071401 and code 1 fold to 1, and
 						// every other code folds to 0x80000005.
-						if(hrcr != 0 || (hrcr == 1 && str != String.Empty) )
+						if(hrcr != WarningBox.S_OK || (hrcr == WarningBox.S_FALSE && str != String.Empty) )
 						{
-							if(hrcr == unchecked((uint)0x80071401) || hrcr == 1)
+							if(hrcr == unchecked((uint)0x80071401) || hrcr == WarningBox.S_FALSE)
 							{
-								hrcr = 1;
+								hrcr = WarningBox.S_FALSE;
 							}
 							else
 							{
@@ -573,7 +573,7 @@ namespace PritaRo
 					}
 				}
 			}
-			if(hr != 0 || errorMsgBuilder.Length > 0)
+			if(hr != WarningBox.S_OK || errorMsgBuilder.Length > 0)
 			{
 				errorMsg = errorMsgBuilder.ToString();
 			}
@@ -716,7 +716,7 @@ namespace PritaRo
 			out bool loop, out uint hr, out string errorMsg, out double duration)
 		{
 			loop = false;
-			hr = 0;
+			hr = WarningBox.S_OK;
 			duration = 0;
 			errorMsg = String.Empty;
 

@@ -103,7 +103,7 @@ namespace PritaRo
 		{
 			get
 			{
-				return new Size(16,2);
+				return new Size(TitleRegionBase.defAlignX,TitleRegionBase.defAlignY);
 			}
 		}		
 

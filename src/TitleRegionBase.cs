@@ -325,7 +325,7 @@ namespace PritaRo
 		{
 			loop = 0;
 			duration = 0;
-			hr = 0;
+			hr = WarningBox.S_OK;
 			errorMsg = string.Empty;
 			Guid readedClsid = new Guid(reader[strClsidXMLAttr]);
 			if (readedClsid == Guid.Empty)
