@@ -21,7 +21,7 @@ namespace PritaRo
 
 		public const double NANOSECONDS	= 1e+9;
 		public const double UNITS		= 1e+7;
-		public const double UNITSMS		= (double)1e+4;
+		public const double UNITSMS		= 1e+4;
 
 		public const string strRootNode		= "Regions";
 		public const string strCountXMLAttr	= "count";
@@ -517,7 +517,7 @@ namespace PritaRo
 					}
 					catch(Exception ex)
 					{
-						hrcr = (uint)0x80000005;
+						hrcr = 0x80000005;
 						str = ex.Message;
 					}
 					if(getInfo)
@@ -552,18 +552,18 @@ namespace PritaRo
 						// every other code folds to 0x80000005.
 						if(hrcr != WarningBox.S_OK || (hrcr == WarningBox.S_FALSE && str != String.Empty) )
 						{
-							if(hrcr == unchecked((uint)0x80071401) || hrcr == WarningBox.S_FALSE)
+							if(hrcr == 0x80071401 || hrcr == WarningBox.S_FALSE)
 							{
 								hrcr = WarningBox.S_FALSE;
 							}
 							else
 							{
-								hrcr = unchecked((uint)0x80000005);
+								hrcr = 0x80000005;
 							}
 
 							// Once 0x80000005 is recorded it is never replaced, so a hard failure
 							// in one region outranks a later softer result in another.
-							if(hr != unchecked((uint)0x80000005))
+							if(hr != 0x80000005)
 							{
 								hr = hrcr;
 							}
@@ -750,7 +750,7 @@ namespace PritaRo
 				}
 				catch(Exception e)
 				{
-					hr = (uint)0x80000005;
+					hr = 0x80000005;
 					errorMsg = e.Message;
 				}
 				finally

@@ -153,7 +153,7 @@ namespace PritaRo
 		private void ValidateIndex( int i)
 		{
 			if (i < 0 || i > m_count-1)
-				throw new System.ArgumentOutOfRangeException("Index was out of range.  Must be non-negative and less than the size of the collection.", (object)i, "Specified argument was out of the range of valid values.");
+				throw new System.ArgumentOutOfRangeException("Index was out of range.  Must be non-negative and less than the size of the collection.", i, "Specified argument was out of the range of valid values.");
 		}
 
 		private void EnsureCapacity( int min)
