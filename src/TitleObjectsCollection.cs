@@ -259,10 +259,8 @@ namespace PritaRo
 				System.Array.Copy( m_array, index + 1, m_array, index, m_count - index);            
 			}
 
-			// Copies a null into the freed last slot so the array no longer refers to the removed
-			// object.
-			TitleObjectBase[] tmparr = new TitleObjectBase[1];
-			System.Array.Copy(tmparr, 0, m_array, m_count, 1);    
+			// Clears the freed last slot so the array no longer refers to the removed object.
+			m_array[m_count] = null;
 
 			m_version++;
 									

@@ -634,12 +634,9 @@ namespace PritaRo.TitleProperties
             {
                 // The design returns an int array of four items, and any other length throws
                 // InvalidCastException.
-                object val = Region.Design.get_Prop(Index);
-                int[] xywh = null;
-                xywh = (int[])val;
+                int[] xywh = (int[])Region.Design.get_Prop(Index);
                 if (xywh.Length != 4) throw new System.InvalidCastException();
-                Rectangle ret = new Rectangle(xywh[0], xywh[1], xywh[2], xywh[3]);
-                return ret;
+                return new Rectangle(xywh[0], xywh[1], xywh[2], xywh[3]);
             }
             set
             {
@@ -698,9 +695,7 @@ namespace PritaRo.TitleProperties
         {
             get
             {
-                object val = Region.Design.get_Prop(Index);
-                int[] ret = null;
-                ret = (int[])val;
+                int[] ret = (int[])Region.Design.get_Prop(Index);
                 if (ret.Length != 2) throw new System.InvalidCastException();
                 return new Point(ret[0], ret[1]);
             }
@@ -766,9 +761,7 @@ namespace PritaRo.TitleProperties
         {
             get
             {
-                object val = Region.Design.get_Prop(Index);
-                int[] ret = null;
-                ret = (int[])val;
+                int[] ret = (int[])Region.Design.get_Prop(Index);
                 if (ret.Length != 2) throw new System.InvalidCastException();
                 return new Size(ret[0], ret[1]);
             }
@@ -822,8 +815,7 @@ namespace PritaRo.TitleProperties
         {
             get
             {
-                object val = Region.Design.get_Prop(Index);
-                return val;
+                return Region.Design.get_Prop(Index);
             }
             set
             {

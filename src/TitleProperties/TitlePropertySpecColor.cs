@@ -23,21 +23,14 @@ namespace PritaRo.TitleProperties
         {
             get
             {
-                object val = Region.Design.get_Prop(Index);
                 // The design value must be a boxed int; any other type throws an invalid cast.
-                Color colorVal = Color.FromArgb((int)val);
-                
-                return colorVal;
+                return Color.FromArgb((int)Region.Design.get_Prop(Index));
             }
             set
             {
-                
-                int val;
                 // ToArgb loses any named-colour identity, so a named colour reads back as an
                 // unnamed ARGB colour.
-                val = ((Color)value).ToArgb();
-                
-                Region.Design.set_Prop(Index, val);
+                Region.Design.set_Prop(Index, ((Color)value).ToArgb());
             }
         }
 
