@@ -203,11 +203,11 @@ namespace PritaRo
         }
 
         /// <summary>
-        /// ѕроверяет Z-order уникальность:
-        /// если обнаруживает шаблонный элемент с таким же Z-order или элемент, что располагаетс€ в пределах +- 50
+        /// Проверяет Z-order уникальность:
+        /// если обнаруживает шаблонный элемент с таким же Z-order или элемент, что располагается в пределах +- 50
         /// </summary>
         /// <param name="zOrder"></param>
-        /// <returns>“rue - если элементов с таким же или близким zOrder не обнаружено</returns>
+        /// <returns>True - если элементов с таким же или близким zOrder не обнаружено</returns>
         public bool CheckUniqueZOrder(int zOrder)
         {
             foreach (TitleObjectBase obj in Items)
@@ -221,7 +221,7 @@ namespace PritaRo
         }
 
         /// <summary>
-        /// возвращает уникальный Z-order дл€ нового элемента шаблона
+        /// возвращает уникальный Z-order для нового элемента шаблона
         /// </summary>
         /// <returns></returns>
         public virtual int GetZOrderBaseAuto()
